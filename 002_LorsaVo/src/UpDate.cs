@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.IO;
 using System.IO.Ports;
 using System.Threading;
 using System.Windows.Forms;
@@ -31,6 +32,23 @@ namespace LorsaVo
 
         public bool flgConnect;
 
+        public UpDate()
+        {
+            InitializeComponent();
+
+            tempport = new SerialPort();
+            hex = new byte[251904];
+            Sendbuf = new byte[1028];
+            Recvbuf = new byte[16];
+
+            // A frame is a header, a command byte, its length and DataSum of the bytes before.
+            Send_Connect = new byte[] { 0x55, 0x01, 0x04, 0x00 };
+            Send_Connect[3] = DataSum(Send_Connect);
+            Send_Update = new byte[] { 0x55, 0x02, 0x04, 0x00 };
+            Send_Update[3] = DataSum(Send_Update);
+
+            allcode = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "firmware.hex"));
+        }
 
         private void UpDate_Load(object sender, EventArgs e)
         {
