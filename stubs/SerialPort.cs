@@ -123,14 +123,15 @@ namespace System.IO.Ports
         }
 
         /// <summary>
-        /// The boot loader: acknowledges frames until the update command, then takes 1024-byte
-        /// blocks and writes the whole image to COM1.bin in the working folder.
+        /// The boot loader: acknowledges frames until the update command, then writes each
+        /// 1024-byte block at its offset and, after 246 blocks, the whole image to COM1.bin in the
+        /// working folder.
         /// </summary>
         private class Board
         {
             private readonly byte[] image = new byte[251904];
             private bool updating;
-            private int offset;
+            private int blocks;
 
             public byte Take(byte[] frame)
             {
@@ -141,12 +142,12 @@ namespace System.IO.Ports
                     updating = frame[1] == 0x02;
                     return 0x06;
                 }
-                if (frame.Length != 1028 || offset == image.Length || frame[1027] != (byte)(Sum(frame, 1027) + 0x48)
-                    || frame[1] != (byte)(offset >> 8) || frame[2] != (byte)offset)
+                // Bytes 0-2 hold the block's offset in the image, high byte first.
+                int offset = frame[0] << 16 | frame[1] << 8 | frame[2];
+                if (frame.Length != 1028 || offset + 1024 > image.Length || frame[1027] != (byte)(Sum(frame, 1027) + 0x48))
                     return 0xFF;
                 Array.Copy(frame, 3, image, offset, 1024);
-                offset += 1024;
-                if (offset == image.Length)
+                if (++blocks == image.Length / 1024)
                     File.WriteAllBytes("COM1.bin", image);
                 return 0x06;
             }

@@ -48,6 +48,7 @@ namespace LorsaVo.Tests
 
                 Assert.Equal("Completed！", state.Text);
                 Assert.Equal(new byte[] { 0x01, 0x02, 0x03, 0x04 }, form.hex.Take(4));
+                Assert.Equal(new byte[] { 0xA1, 0xB2, 0xC3, 0xD4 }, form.hex.Skip(65536).Take(4));
                 Assert.Equal(form.hex, File.ReadAllBytes("COM1.bin"));
 
                 Assert.False(update.Enabled);

@@ -237,6 +237,7 @@ namespace LorsaVo
                 switch (Recvbuf[0])
                 {
                     case 0x32:          //字符2 
+                        recvcnt = 0;
                         break;
                     case 0x00:
                         recvcnt = 0;
@@ -278,8 +279,9 @@ namespace LorsaVo
                                 g_writebytes++;
                                 txt_state.Text = g_writebytes.ToString("000") + "/246";
 
-                                // Bytes 1-2 carry the block offset high byte first, e.g. sendcnt
-                                // 2048 gives 0x08, 0x00.
+                                // Bytes 0-2 carry the block offset high byte first, e.g. sendcnt
+                                // 67584 gives 0x01, 0x08, 0x00.
+                                Sendbuf[0] = (byte)(sendcnt >> 16);
                                 Sendbuf[1] = (byte)(sendcnt >> 8);
                                 Sendbuf[2] = (byte)(sendcnt & 0xFF);
 
@@ -351,6 +353,7 @@ namespace LorsaVo
             {
                 recvcnt = 0;
                 tempport.Close();
+                MessageBox.Show("Communication Error！", "Error");
             }
         }
 
