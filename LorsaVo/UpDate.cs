@@ -18,13 +18,13 @@ namespace LorsaVo
         private string allcode;
         private int cntcode = 0;
 
-        public int writestep;
+        public int segment;
         public int step;
 
         public int recvcnt;
         public int sendcnt;
 
-        public int g_writebytes;
+        public int g_writeblocks;
 
         public byte[] Sendbuf;
         public byte[] Recvbuf;
@@ -59,12 +59,12 @@ namespace LorsaVo
                 hex[i] = 0;
             }
 
-            g_writebytes = 0;
+            g_writeblocks = 0;
             txt_state.Text = "000/246";
-            // The first type-4 record moves writestep from 0 to 1, the segment that maps to
+            // The first type-4 record moves segment from 0 to 1, the segment that maps to
             // hex[0].
-            writestep = 0;
-            while (stringopration()) ;
+            segment = 0;
+            while (parserecord()) ;
 
             string[] sPortName = SerialPort.GetPortNames();
             // String sort, so COM10 sorts before COM2.
@@ -123,10 +123,10 @@ namespace LorsaVo
                 return 0;
             }
         }
-        private bool stringopration()
+        private bool parserecord()
         {
             string codeline;
-            int datelength;
+            int datalength;
             int baseaddr;
             int val;
 
@@ -148,8 +148,8 @@ namespace LorsaVo
 
                 if (val == 0)
                 {
-                    datelength = (chartoint(codeline[1]) << 4);
-                    datelength += chartoint(codeline[2]);
+                    datalength = (chartoint(codeline[1]) << 4);
+                    datalength += chartoint(codeline[2]);
 
                     baseaddr = (chartoint(codeline[3]) << 4);
                     baseaddr += chartoint(codeline[4]);
@@ -159,16 +159,16 @@ namespace LorsaVo
                     baseaddr = (baseaddr << 4);
                     baseaddr += chartoint(codeline[6]);
 
-                    for (int j = 0; j < datelength; j++)
+                    for (int j = 0; j < datalength; j++)
                     {
                         val = chartoint(codeline[9 + (j * 2)]);
                         val = (val << 4);
                         val += chartoint(codeline[10 + (j * 2)]);
                         // Each type-4 record adds 64 KB, and 0x2800 is subtracted, so with
-                        // writestep 1 address 0x2800 lands at hex[0]; with writestep 2 address
+                        // segment 1 address 0x2800 lands at hex[0]; with segment 2 address
                         // 0x0000 lands at 65536 - 0x2800 = 55296. A data record before any type-4
                         // record gives a negative index, which throws and ends parsing.
-                        hex[baseaddr + j - 0x2800 + (writestep - 1) * 65536] = (byte)val;
+                        hex[baseaddr + j - 0x2800 + (segment - 1) * 65536] = (byte)val;
                     }
                     return true;
                 }
@@ -180,7 +180,7 @@ namespace LorsaVo
                 {
                     // The address field of a type-4 record is not read; only the count of such
                     // records sets the segment.
-                    writestep++;
+                    segment++;
                     return true;
                 }
                 else
@@ -228,7 +228,7 @@ namespace LorsaVo
             return SUM;
         }
 
-        public void RevDateOperation()
+        public void RecvDataOperation()
         {
             // Only a single-byte reply is handled; recvcnt is reset so the next reply again starts
             // at Recvbuf[0].
@@ -276,8 +276,8 @@ namespace LorsaVo
                             this.Invoke(new EventHandler(delegate
                             {
                                 progressBar1.Value += 1;
-                                g_writebytes++;
-                                txt_state.Text = g_writebytes.ToString("000") + "/246";
+                                g_writeblocks++;
+                                txt_state.Text = g_writeblocks.ToString("000") + "/246";
 
                                 // Bytes 0-2 carry the block offset high byte first, e.g. sendcnt
                                 // 67584 gives 0x01, 0x08, 0x00.
@@ -345,7 +345,7 @@ namespace LorsaVo
                         flgConnect = false;
                         tempport.ReceivedBytesThreshold = 1;
                         Thread.Sleep(5);
-                        RevDateOperation();
+                        RecvDataOperation();
                     }
                 }
             }
@@ -366,7 +366,7 @@ namespace LorsaVo
                 MessageBox.Show("Please Select Comm Port！","Notice");
             else
             {
-                 g_writebytes = 0;
+                 g_writeblocks = 0;
                  progressBar1.Value = 0;
                 txt_state.ForeColor = Color.Green;
                 progressBar1.Visible = true;
