@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.IO;
 using System.IO.Ports;
 using System.Threading;
@@ -54,7 +53,7 @@ namespace LorsaVo
         {
             // 251904 = 246 blocks of 1024 bytes, the "/246" shown in progress; addresses the image
             // never fills are sent as 0x00.
-            for (int i = 0; i < 251904; i++)
+            for (int i = 0; i < hex.Length; i++)
             {
                 hex[i] = 0;
             }
@@ -100,7 +99,7 @@ namespace LorsaVo
         /// </summary>
         private int chartoint(char word)
         {
-            int value = (int)word;
+            int value = word;
             if ((value > 0x2F) && (value < 0x3A))
             {
                 value -= 0x30;
@@ -289,14 +288,14 @@ namespace LorsaVo
                                 {
                                     Sendbuf[3 + i] = hex[sendcnt + i];
                                 }
-                                Sendbuf[1027] = checksum(Sendbuf, 1028);
+                                Sendbuf[1027] = checksum(Sendbuf, Sendbuf.Length);
                                 sendcnt += 1024;
                             }));
-                            tempport.Write(Sendbuf, 0, 1028);
+                            tempport.Write(Sendbuf, 0, Sendbuf.Length);
                             Thread.Sleep(200);
                             // After 246 acknowledged blocks sendcnt reaches 251904 and the port is
                             // closed.
-                            if (sendcnt == 251904)
+                            if (sendcnt == hex.Length)
                             {
                                 step = 5;
                                 this.Invoke(new EventHandler(delegate
@@ -417,7 +416,7 @@ namespace LorsaVo
                             tempport.Write(Send_Connect, 0, Send_Connect.Length);
                             Thread.Sleep(200);
                         }
-                        if (flgConnect == true)
+                        if (flgConnect)
                         {
                             MessageBox.Show("Communication Error!");
                             btn_update.Enabled = true;
